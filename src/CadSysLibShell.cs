@@ -38,7 +38,7 @@ namespace CadSysLibShell
         /// Boolean parameters and returns are marshaled as 4-byte Win32 BOOL values by default.
         /// </summary>
         [DllImport(_fileDll, EntryPoint = "CadSysGetVars", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi)]
-        private static extern Boolean _CadSysGetVars(int aHD, out object aKeyValues, Boolean IsOnlyDefaultValues);
+        private static extern Boolean _CadSysGetVars(int aHD, [MarshalAs(UnmanagedType.Struct)] out object aKeyValues, Boolean IsOnlyDefaultValues);
 
         [DllImport(_fileDll, EntryPoint = "CadSysFirstEdit", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi)]
         private static extern void CadSysFirstEdit(int aHD);
