@@ -42,7 +42,8 @@ int CreateCadSys(int aKind)
     return 0;
 }
 void CloseCadSys(int aHD) { engines[aHD] = Engine(); used[aHD] = false; }
-void CadSysShowOn(int aHD, void *aParent, const char *aParams) { apply(engines[aHD], aParams ? aParams : "", true); }
+void CadSysSetVars(int aHD, const char *aVars, int aDoRepaint) { apply(engines[aHD], aVars ? aVars : "", true); }
+void CadSysShowOn(int aHD, void *aParent, const char *aParams) { CadSysSetVars(aHD, aParams, 0); }
 void CadSysReAlignView(int aHD) {}
 void CadSysLoadFile(int aHD, const char *aFileName)
 {
@@ -52,7 +53,6 @@ void CadSysLoadFile(int aHD, const char *aFileName)
     engines[aHD].vars.clear();
     apply(engines[aHD], text.str(), false);
 }
-void CadSysSetVars(int aHD, const char *aVars, int aDoRepaint) { apply(engines[aHD], aVars ? aVars : "", true); }
 int CadSysGetVars(int aHD, void *aKeyValues, int aIsOnlyDefaultValues)
 {
     if (engines[aHD].vars.empty()) return 0;
