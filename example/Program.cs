@@ -7,14 +7,16 @@ namespace CadSysLibShell.Example
     {
         public static void Main(string[] args)
         {
-            var shell = new CadSysLibShell();
-            shell.SetValueChangedReCall((aKey, aValue) => Console.WriteLine("changed: " + aKey + "=" + aValue));
-            shell.ShowOn(IntPtr.Zero, "");
-            shell.LoadFile(args[0]);
-            shell.FirstEdit();
-            shell.SetVars(string.Join("\n", args, 1, args.Length - 1), true);
-            shell.EndEdit();
-            Console.Write(shell.GetVars());
+            using (var shell = new CadSysLibShell())
+            {
+                shell.SetValueChangedReCall((aKey, aValue) => Console.WriteLine("changed: " + aKey + "=" + aValue));
+                shell.ShowOn(IntPtr.Zero, "");
+                shell.LoadFile(args[0]);
+                shell.FirstEdit();
+                shell.SetVars(string.Join("\n", args, 1, args.Length - 1), true);
+                shell.EndEdit();
+                Console.Write(shell.GetVars());
+            }
         }
     }
 }

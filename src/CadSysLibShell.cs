@@ -3,17 +3,19 @@ using System;
 
 namespace CadSysLibShell
 {
-    public class CadSysLibShell
+    public class CadSysLibShell : IDisposable
     {
         private const string _fileDll = "CadSysLib.dll";
 
         /// <summary>
         /// This is the engine handle created in the constructor. Every native call passes it, so it
-        /// must stay valid until the finalizer closes it.
+        /// must stay valid until Dispose or the finalizer closes it.
         /// </summary>
         private int CadSysLibHandle;
 
         private CadSysValueChangedReCall valueChangedReCall;
+
+        private bool disposed;
 
         //DLL定义
         [DllImport(_fileDll, EntryPoint = "CreateCadSys", CallingConvention = CallingConvention.StdCall)]
@@ -62,9 +64,22 @@ namespace CadSysLibShell
         //释放
         ~CadSysLibShell()
         {
-            // This runs on the finalizer thread at an unpredictable time. The engine handle is
-            // released only here, since there is no explicit close method.
+            // This runs on the finalizer thread at an unpredictable time, and only for a shell
+            // that was not disposed.
             _CloseCadSys(CadSysLibHandle);
+        }
+
+        //关闭
+        public void Dispose()
+        {
+            // Closes the engine on the caller's thread, once; the handle may already serve
+            // another shell after that.
+            if (!disposed)
+            {
+                disposed = true;
+                _CloseCadSys(CadSysLibHandle);
+                GC.SuppressFinalize(this);
+            }
         }
 
         //加载文件

@@ -80,6 +80,13 @@ namespace CadSysLibShell.Tests
             GC.Collect();
             GC.WaitForPendingFinalizers();
             Assert.Equal(handle, Handle(new CadSysLibShell()));
+            // Dispose closes the engine at once, and a second Dispose leaves the next shell's alone.
+            var disposed = new CadSysLibShell();
+            disposed.Dispose();
+            var next = new CadSysLibShell();
+            disposed.Dispose();
+            Assert.Equal(Handle(disposed), Handle(next));
+            Assert.NotEqual(Handle(next), Handle(new CadSysLibShell()));
         }
     }
 }
