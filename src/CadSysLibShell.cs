@@ -107,14 +107,14 @@ namespace CadSysLibShell
         //获取所有变量值
         public string GetVars()
         {
-            object a;
+            object keyValues;
             // The out object is marshaled as a VARIANT. The false argument asks for all values,
             // not only default ones.
-            if (_CadSysGetVars(CadSysLibHandle, out a, false))
+            if (_CadSysGetVars(CadSysLibHandle, out keyValues, false))
             {
                 // Convert.ToString turns a null result into an empty string, so both outcomes
                 // return a string, never null.
-                return Convert.ToString(a);
+                return Convert.ToString(keyValues);
             }
             return "";
         }
